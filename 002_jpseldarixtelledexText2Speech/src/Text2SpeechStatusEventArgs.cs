@@ -1,0 +1,13 @@
+namespace jp.seldarix.telledex.Text2Speech {
+	using System;
+
+	public class Text2SpeechStatusEventArgs : EventArgs {
+
+		public int Status;
+
+		public Text2SpeechStatusEventArgs(int status) {
+			this.Status = status;
+		}
+	}
+
+}
