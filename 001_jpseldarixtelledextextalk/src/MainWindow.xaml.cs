@@ -93,6 +93,7 @@ namespace jp.seldarix.telledex.textalk
             PropertyInfo axIWebBrowser2 = typeof(WebBrowser).GetProperty("AxIWebBrowser2", BindingFlags.Instance | BindingFlags.NonPublic);
             var comObj = axIWebBrowser2.GetValue(HelpBrowser, null);
             comObj.GetType().InvokeMember("Silent", BindingFlags.SetProperty, null, comObj, new object[] { true });
+            HelpBrowser.Navigate(new Uri(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help.html")));
         }
 
         #region Events

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
-using SettingWindowSpace;
 
 namespace jp.seldarix.telledex.Text2Speech
 {
@@ -465,7 +464,7 @@ namespace jp.seldarix.telledex.Text2Speech
                     if (Path.GetExtension(path_soundFile) == ".mp3")
                     {
                         FfmpegController.FfmpegController ffectl = new FfmpegController.FfmpegController();
-                        ffectl.toMP3(path_temp_sapi, path_soundFile, "44100", "128", "1");
+                        await ffectl.toMP3(path_temp_sapi, path_soundFile, "44100", "128", "1");
                     }
                     else if (File.Exists(path_temp_sapi))
                     {

@@ -62,6 +62,16 @@ namespace jp.seldarix.telledex.Text2Speech
             }
         }
 
+        // ファイルを開いて再生
+        public void play(string file)
+        {
+            SoundFile = file;
+            player = new WMPLib.WindowsMediaPlayer();
+            player.PlayStateChange += new WMPLib._WMPOCXEvents_PlayStateChangeEventHandler(player_PlayStateChange);
+            player.URL = file;
+            replay();
+        }
+
         // 再生
         public void replay()
         {
@@ -90,6 +100,12 @@ namespace jp.seldarix.telledex.Text2Speech
         }
 
         #region Function
+
+        // WindowsMediaPlayerのPlayStateChangeイベント
+        private void player_PlayStateChange(int NewState)
+        {
+            playStateChange();
+        }
 
         // 再生状態が変わるとWindowsMediaPlayerのMediaPlayerクラスのPlayStateChangeイベントが呼ばれ，
         // その中からこれを読んでいる。リスナー存在（たぶん）チェックと状態チェック用の表示を外部に送る
