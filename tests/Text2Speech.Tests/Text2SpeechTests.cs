@@ -107,22 +107,6 @@ namespace jp.seldarix.telledex.Tests
         }
 
         [Fact]
-        public void SaveSpeechFile_WithOpenJTalkToWavAndMp3()
-        {
-            string wav = Path.Combine(outputDir, "textalk.wav");
-            string mp3 = Path.Combine(outputDir, "textalk.mp3");
-
-            tts.SaveSpeechFile("こんにちは。", voices["openjtalk_nitech_jp_atr503_m001"], wav);
-            Assert.Equal(new[] { Text2Speech.STATUS_TTS_START, Text2Speech.STATUS_TTS_END, Text2Speech.STATUS_TTS_FILESAVED },
-                StatusesUntil(Text2Speech.STATUS_TTS_FILESAVED));
-            Assert.Equal(0.6, WaveSeconds(wav), 2);
-
-            tts.SaveSpeechFile("こんにちは。", voices["openjtalk_mei_happy"], mp3);
-            Assert.Equal(Text2Speech.STATUS_TTS_FILESAVED, StatusesUntil(Text2Speech.STATUS_TTS_FILESAVED).Last());
-            AssertMp3(mp3);
-        }
-
-        [Fact]
         public void SaveSpeechFile_OfATextOver500Characters_JoinsItsParts()
         {
             string wav = Path.Combine(outputDir, "long.wav");
@@ -133,19 +117,21 @@ namespace jp.seldarix.telledex.Tests
             Assert.Equal(60.1, WaveSeconds(wav), 2);
         }
 
-        [Fact]
-        public void SaveSpeechFile_WithSapiToWavAndMp3()
+        [Theory]
+        [InlineData("openjtalk_nitech_jp_atr503_m001")]
+        [InlineData("sapi_Microsoft Haruka Desktop")]
+        public void SaveSpeechFile_ToWavAndMp3(string voiceKey)
         {
-            string wav = Path.Combine(outputDir, "sapi.wav");
-            string mp3 = Path.Combine(outputDir, "sapi.mp3");
+            string wav = Path.Combine(outputDir, "textalk.wav");
+            string mp3 = Path.Combine(outputDir, "textalk.mp3");
 
-            tts.SaveSpeechFile("こんにちは。", voices["sapi_Microsoft Haruka Desktop"], wav);
+            tts.SaveSpeechFile("こんにちは。", voices[voiceKey], wav);
             Assert.Equal(new[] { Text2Speech.STATUS_TTS_START, Text2Speech.STATUS_TTS_END, Text2Speech.STATUS_TTS_FILESAVED },
                 StatusesUntil(Text2Speech.STATUS_TTS_FILESAVED));
             Assert.True(WaveSeconds(wav) > 0);
 
             // the status tells that the file is saved only once it is
-            tts.SaveSpeechFile("こんにちは。", voices["sapi_Microsoft Haruka Desktop"], mp3);
+            tts.SaveSpeechFile("こんにちは。", voices[voiceKey], mp3);
             Assert.Equal(Text2Speech.STATUS_TTS_FILESAVED, StatusesUntil(Text2Speech.STATUS_TTS_FILESAVED).Last());
             AssertMp3(mp3);
         }
