@@ -389,6 +389,7 @@ namespace jp.seldarix.telledex.textalk
                 {
                     Console.WriteLine("Exception source: {0} > Button_Play", exc.Source + "\n" + exc.ToString());
                 }
+                Text2SpeechStateChange(new Text2SpeechStatusEventArgs(Text2Speech.STATUS_ERROR));
             }
 
 
@@ -425,13 +426,18 @@ namespace jp.seldarix.telledex.textalk
 
         private void ButtonSettings_Click(object sender, RoutedEventArgs e)
         {
-            tts = new Text2Speech();
-            tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange); ;
+            if (tts == null)
+            {
+                tts = new Text2Speech();
+                tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange); ;
+            }
             tts.SettingWindow();
         }
 
         private void ButtonSaveFile_Click(object sender, RoutedEventArgs e)
         {
+            //読上げ中なら止めてから保存する
+            Button_Stop(sender, e);
             tts = new Text2Speech();
             tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange); ;
                 
@@ -611,7 +617,7 @@ namespace jp.seldarix.telledex.textalk
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] fn = (string[])e.Data.GetData(DataFormats.FileDrop, false);
-                if (System.IO.Path.GetExtension(fn[0]) == ".txt")
+                if (System.IO.Path.GetExtension(fn[0]).Equals(".txt", StringComparison.OrdinalIgnoreCase))
                 {
                     e.Effects = DragDropEffects.Copy;
                     e.Handled = false;
@@ -898,9 +904,10 @@ namespace jp.seldarix.telledex.textalk
             {
                 try
                 {
-                    System.IO.StreamWriter sw = new System.IO.StreamWriter(this.OpenFileName);
-                    sw.Write(new TextRange(this.SpeechText.Document.ContentStart, this.SpeechText.Document.ContentEnd).Text);
-                    sw.Close();
+                    using (System.IO.StreamWriter sw = new System.IO.StreamWriter(this.OpenFileName))
+                    {
+                        sw.Write(new TextRange(this.SpeechText.Document.ContentStart, this.SpeechText.Document.ContentEnd).Text);
+                    }
                 }
                 catch (Exception)
                 {
@@ -938,10 +945,11 @@ namespace jp.seldarix.telledex.textalk
                 {
                     try
                     {
-                        System.IO.StreamWriter sw = new System.IO.StreamWriter(stream);
-                        sw.Write(new TextRange(this.SpeechText.Document.ContentStart, this.SpeechText.Document.ContentEnd).Text);
-                        sw.Close();
-                        stream.Close();
+                        //書き込みに失敗しても、writerと一緒にstreamも閉じる
+                        using (System.IO.StreamWriter sw = new System.IO.StreamWriter(stream))
+                        {
+                            sw.Write(new TextRange(this.SpeechText.Document.ContentStart, this.SpeechText.Document.ContentEnd).Text);
+                        }
                         this.OpenFileName = sfd.FileName;
                     }
                     catch (Exception)
@@ -969,7 +977,7 @@ namespace jp.seldarix.telledex.textalk
             {
                 try
                 {
-                    System.IO.FileStream fs = new System.IO.FileStream(filename, FileMode.OpenOrCreate);
+                    System.IO.FileStream fs = new System.IO.FileStream(filename, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite);
                     byte[] b = new byte[fs.Length];
                     fs.Read(b, 0, b.Length);
                     fs.Close();
@@ -989,6 +997,7 @@ namespace jp.seldarix.telledex.textalk
                     {
                         Console.WriteLine("Exception source: {0} > readTextFile", exc.Source + " : " + exc.ToString());
                     }
+                    System.Windows.MessageBox.Show("テキストファイルの読み込みに失敗しました");
                 }
             }
         }

@@ -87,7 +87,7 @@ namespace jp.seldarix.telledex.Text2Speech
             // CollectionChanged and saves.
             if (DataGridYomigana.SelectedIndex >= 0)
             {
-                yomiganaCollection.YomiganaList.RemoveAt(DataGridYomigana.SelectedIndex);
+                yomiganaCollection.YomiganaList.Remove((Yomigana)DataGridYomigana.SelectedItem);
             }
         }
 
@@ -95,7 +95,7 @@ namespace jp.seldarix.telledex.Text2Speech
         {
             if (DataGridYomitobashi.SelectedIndex >= 0)
             {
-                yomitobashiCollection.YomitobashiList.RemoveAt(DataGridYomitobashi.SelectedIndex);
+                yomitobashiCollection.YomitobashiList.Remove((Yomitobashi)DataGridYomitobashi.SelectedItem);
             }
         }
 

@@ -159,9 +159,9 @@ namespace jp.seldarix.telledex.Text2Speech
                     this.tp.stop();
                 }
 
-                if (this.process_exeOpenJTalk != null)
+                if (this.cts != null)
                 {
-                    this.process_exeOpenJTalk.Close();
+                    this.cts.Cancel();
                 }
 
                 if (synthesizer != null)
@@ -325,6 +325,7 @@ namespace jp.seldarix.telledex.Text2Speech
                             list_merge.Add(path_filedevition_wav);
                             option_file = option_file + " -ow \"" + path_filedevition_wav + "\"";
                             await exeOpenJTalkAsync(path_filedevition_text, option_file, path_openjtalk + @"\bin\open_jtalk.exe", cts.Token);
+                            if (cancel) return;
 
                         }
 
@@ -344,13 +345,14 @@ namespace jp.seldarix.telledex.Text2Speech
 
                         option = option + " -ow \"" + path_temp_openjtalk_mergeWav + "\"";
                         await exeOpenJTalkAsync(path_text, option, path_openjtalk + @"\bin\open_jtalk.exe", cts.Token);
+                        if (cancel) return;
                     }
 
                     this.Text2SpeechStatus(new Text2SpeechStatusEventArgs(STATUS_TTS_END));
 
                     if (!path_soundFile.Equals(string.Empty))
                     {
-                        if (Path.GetExtension(path_soundFile) == ".mp3")
+                        if (Path.GetExtension(path_soundFile).Equals(".mp3", StringComparison.OrdinalIgnoreCase))
                         {
                             FfmpegController.FfmpegController ffectl = new FfmpegController.FfmpegController();
                             await ffectl.toMP3(path_temp_openjtalk_mergeWav, path_soundFile, "44100", "128", "1");
@@ -420,7 +422,10 @@ namespace jp.seldarix.telledex.Text2Speech
                 this.process_exeOpenJTalk.StartInfo.FileName = path_exeopenjtalk; // 実行ファイル名
                 this.process_exeOpenJTalk.StartInfo.Arguments = option + " \"" + path_text + "\"";
                 this.process_exeOpenJTalk.Start();    //起動
-                this.process_exeOpenJTalk.WaitForExit();    // プロセス終了まで待つ
+                using (cancelToken.Register(this.process_exeOpenJTalk.Kill))    // 停止されたら終了させる
+                {
+                    this.process_exeOpenJTalk.WaitForExit();    // プロセス終了まで待つ
+                }
                 this.process_exeOpenJTalk.Close();      // プロセスを閉じる
                 
             }else
@@ -461,7 +466,7 @@ namespace jp.seldarix.telledex.Text2Speech
 
                 if (!path_soundFile.Equals(string.Empty))
                 {
-                    if (Path.GetExtension(path_soundFile) == ".mp3")
+                    if (Path.GetExtension(path_soundFile).Equals(".mp3", StringComparison.OrdinalIgnoreCase))
                     {
                         FfmpegController.FfmpegController ffectl = new FfmpegController.FfmpegController();
                         await ffectl.toMP3(path_temp_sapi, path_soundFile, "44100", "128", "1");
@@ -540,6 +545,7 @@ namespace jp.seldarix.telledex.Text2Speech
                 this.Text2SpeechStatus(new Text2SpeechStatusEventArgs(STATUS_ERROR));
                 if (e.Source != null)
                     Console.WriteLine("Exception source: {0}", e.Source + " > exeSapi : " + e.Message + "\n" + e.ToString());
+                throw;
             }
         }
 
@@ -560,6 +566,7 @@ namespace jp.seldarix.telledex.Text2Speech
         SpeechSynthesizer synthesizer = new SpeechSynthesizer();
 
         ReadOnlyCollection<InstalledVoice> voices = synthesizer.GetInstalledVoices();
+        synthesizer.Dispose();
         foreach (InstalledVoice voice in voices)
         {
             if (voice.VoiceInfo.Name.Equals(voicename))
@@ -609,6 +616,7 @@ namespace jp.seldarix.telledex.Text2Speech
         SpeechSynthesizer synthesizer = new SpeechSynthesizer();
 
         ReadOnlyCollection<InstalledVoice> voices = synthesizer.GetInstalledVoices();
+        synthesizer.Dispose();
         Dictionary<string, Voice> _voices = new Dictionary<string, Voice>();
         foreach (InstalledVoice voice in voices)
         {

@@ -30,11 +30,11 @@ namespace jp.seldarix.telledex.Text2Speech
                 //  XMLシリアライズのクラスを作成
                 System.Xml.Serialization.XmlSerializer s = new System.Xml.Serialization.XmlSerializer(typeof(ObservableCollection<Yomigana>));
                 //読み込むXMLファイルを開く（UTF-8 BOM無し）
-                System.IO.StreamReader sr = new System.IO.StreamReader(System.Windows.Forms.Application.LocalUserAppDataPath + FileNameYomigana, new System.Text.UTF8Encoding(false));
-                //XMLファイルから読み込み、逆シリアル化する
-                YomiganaList = (ObservableCollection<Yomigana>)s.Deserialize(sr);
-                //ファイルを閉じる
-                sr.Close();
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(System.Windows.Forms.Application.LocalUserAppDataPath + FileNameYomigana, new System.Text.UTF8Encoding(false)))
+                {
+                    //XMLファイルから読み込み、逆シリアル化する
+                    YomiganaList = (ObservableCollection<Yomigana>)s.Deserialize(sr);
+                }
             }
             catch (Exception ee)
             {

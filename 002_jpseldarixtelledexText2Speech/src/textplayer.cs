@@ -87,7 +87,10 @@ namespace jp.seldarix.telledex.Text2Speech
         // 停止
         public void stop()
         {
-            player.controls.stop();
+            if (player != null)
+            {
+                player.controls.stop();
+            }
         }
 
         // 一時停止
@@ -115,7 +118,7 @@ namespace jp.seldarix.telledex.Text2Speech
             {
                 PlayerStatusEventArgs e = new PlayerStatusEventArgs();
                 e.Status = (int)player.playState;
-                if (!(e == null)) h(e);
+                if (h != null) h(e);
             }
         }
 

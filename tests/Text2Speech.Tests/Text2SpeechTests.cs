@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -106,6 +107,55 @@ namespace jp.seldarix.telledex.Tests
             Assert.Equal(Text2Speech.STATUS_TTS_STOP, StatusesUntil(Text2Speech.STATUS_TTS_STOP).Last());
         }
 
+        [Theory]
+        [InlineData(6)]
+        [InlineData(601)] // the first of three parts
+        public void StopSpeech_WhileOpenJTalkSynthesizes_EndsItAndSavesNothing(int length)
+        {
+            string wav = Path.Combine(outputDir, "stopped.wav");
+            // the engine cannot open its trace file, a pipe that nobody reads, so it is still running when stopped
+            File.Delete("openjtalk.log");
+            Process.Start("mkfifo", "openjtalk.log").WaitForExit();
+            try
+            {
+                tts.SaveSpeechFile(new string('あ', length), voices["openjtalk_mei_normal"], wav);
+                Assert.True(SpinWait.SpinUntil(() => OpenJTalkProcesses().Any(), 10000));
+
+                tts.StopSpeech();
+
+                Assert.Equal(new[] { Text2Speech.STATUS_TTS_START, Text2Speech.STATUS_TTS_STOP }, StatusesUntil(Text2Speech.STATUS_TTS_STOP));
+                Assert.True(SpinWait.SpinUntil(() => !OpenJTalkProcesses().Any(), 5000), "the engine still runs");
+                Assert.False(statuses.TryTake(out int status, 2000), "status " + status + " after the stop");
+                Assert.False(File.Exists(wav));
+            }
+            finally
+            {
+                OpenJTalkProcesses().ForEach(engine => engine.Kill());
+                File.Delete("openjtalk.log");
+            }
+        }
+
+        // the engine's processes, found by their command line
+        private static List<Process> OpenJTalkProcesses()
+        {
+            List<Process> engines = new List<Process>();
+            foreach (string dir in Directory.GetDirectories("/proc"))
+            {
+                try
+                {
+                    if (File.ReadAllText(dir + "/cmdline").Contains("open_jtalk.exe"))
+                    {
+                        engines.Add(Process.GetProcessById(int.Parse(Path.GetFileName(dir))));
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
+                {
+                    // not a process, or one that has ended meanwhile
+                }
+            }
+            return engines;
+        }
+
         [Fact]
         public void SaveSpeechFile_OfATextOver500Characters_JoinsItsParts()
         {
@@ -123,7 +173,8 @@ namespace jp.seldarix.telledex.Tests
         public void SaveSpeechFile_ToWavAndMp3(string voiceKey)
         {
             string wav = Path.Combine(outputDir, "textalk.wav");
-            string mp3 = Path.Combine(outputDir, "textalk.mp3");
+            // the extension is an mp3 one in either case
+            string mp3 = Path.Combine(outputDir, "textalk.MP3");
 
             tts.SaveSpeechFile("こんにちは。", voices[voiceKey], wav);
             Assert.Equal(new[] { Text2Speech.STATUS_TTS_START, Text2Speech.STATUS_TTS_END, Text2Speech.STATUS_TTS_FILESAVED },
