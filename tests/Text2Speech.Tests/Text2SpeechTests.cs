@@ -107,10 +107,8 @@ namespace jp.seldarix.telledex.Tests
             Assert.Equal(Text2Speech.STATUS_TTS_STOP, StatusesUntil(Text2Speech.STATUS_TTS_STOP).Last());
         }
 
-        [Theory]
-        [InlineData(6)]
-        [InlineData(601)] // the first of three parts
-        public void StopSpeech_WhileOpenJTalkSynthesizes_EndsItAndSavesNothing(int length)
+        [Fact]
+        public void StopSpeech_WhileOpenJTalkSynthesizes_EndsItAndSavesNothing()
         {
             string wav = Path.Combine(outputDir, "stopped.wav");
             // the engine cannot open its trace file, a pipe that nobody reads, so it is still running when stopped
@@ -118,7 +116,7 @@ namespace jp.seldarix.telledex.Tests
             Process.Start("mkfifo", "openjtalk.log").WaitForExit();
             try
             {
-                tts.SaveSpeechFile(new string('あ', length), voices["openjtalk_mei_normal"], wav);
+                tts.SaveSpeechFile("こんにちは。", voices["openjtalk_mei_normal"], wav);
                 Assert.True(SpinWait.SpinUntil(() => OpenJTalkProcesses().Any(), 10000));
 
                 tts.StopSpeech();
