@@ -56,7 +56,7 @@ namespace jp.seldarix.telledex.textalk
             path_tmpFolder = System.IO.Path.GetTempPath() + System.Windows.Forms.Application.ProductName;
 
             tts = new Text2Speech();
-            tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange); ;
+            tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange);
             ini_settings();
             ini_VoiceSelect();
 
@@ -429,7 +429,7 @@ namespace jp.seldarix.telledex.textalk
             if (tts == null)
             {
                 tts = new Text2Speech();
-                tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange); ;
+                tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange);
             }
             tts.SettingWindow();
         }
@@ -439,7 +439,7 @@ namespace jp.seldarix.telledex.textalk
             //読上げ中なら止めてから保存する
             Button_Stop(sender, e);
             tts = new Text2Speech();
-            tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange); ;
+            tts.Text2SpeechStatus += new Text2Speech.Text2SpeechStatusEventHandler(Text2SpeechStateChange);
                 
             
             //SpeechTextの編集
@@ -524,8 +524,7 @@ namespace jp.seldarix.telledex.textalk
 
         private void player_StateChange(PlayerStatusEventArgs e)
         {
-            int Status = e.Status;
-            if (Status == 1)
+            if (e.Status == 1)
             {
                 Button_Stop(this, new RoutedEventArgs());
                 switchPause = false;
@@ -555,25 +554,24 @@ namespace jp.seldarix.telledex.textalk
 
         private void Text2SpeechStateChange(Text2SpeechStatusEventArgs e)
         {
-            int Status = e.Status;
-            switch (Status)
+            switch (e.Status)
             {
-                case 1:
+                case Text2Speech.STATUS_TTS_START:
                     //Text2Speechコンバート開始時
                     StatusBar_text.Content = "テキストを音声に変換中です";
                     loadingImage.Visibility = Visibility.Visible;
                     break;
-                case 2:
+                case Text2Speech.STATUS_TTS_END:
                     //Text2Speechコンバート終了時
                     loadingImage.Visibility = Visibility.Hidden;
                     StatusBar_text.Content = "変換が完了しました";
                     break;
-                case 3:
+                case Text2Speech.STATUS_TTS_STOP:
                     loadingImage.Visibility = Visibility.Hidden;
                     StatusBar_text.Content = "停止しました";
                     ChangeStatus("stop");
                     break;
-                case 4:
+                case Text2Speech.STATUS_TTS_PAUSE:
                     loadingImage.Visibility = Visibility.Hidden;
                     StatusBar_text.Content = "一時停止しました";
                     PlayButton.IsEnabled = true;
@@ -581,23 +579,23 @@ namespace jp.seldarix.telledex.textalk
                     PauseButton.IsEnabled = false;
 
                     break;
-                case 5:
+                case Text2Speech.STATUS_TTS_FILESAVED:
                     loadingImage.Visibility = Visibility.Hidden;
                     //save時
                     StatusBar_text.Content = "ファイルに保存しました";
                     ChangeStatus("stop");
                     break;
-                case 11:
+                case Text2Speech.STATUS_PLAYING:
                     //Text2Speech再生開始時
                     PauseButton.IsEnabled = true;
                     StatusBar_text.Content = "テキスト読上げを再生中です";
                     break;
-                case 12:
+                case Text2Speech.STATUS_PLAY_END:
                     //Text2Speech再生終了時
                     StatusBar_text.Content = "再生が終了しました";
                     playNext();
                     break;
-                case 0:
+                case Text2Speech.STATUS_ERROR:
                     Button_Stop(this, new RoutedEventArgs());
                     StatusBar_text.Content = "エラーが発生しました";
                     switchPause = false;
