@@ -91,10 +91,10 @@ namespace jp.seldarix.telledex.Text2Speech
 
                 if (voice.Engine.Equals("openjtalk"))
                 {
-                    openjtalk(_text.ToString(), voice.Name, speed);
+                    openjtalk(_text, voice.Name, speed);
                 }else if (voice.Engine.Equals("sapi"))
                 {
-                    sapi(_text.ToString(), voice.Name, speed);
+                    sapi(_text, voice.Name, speed);
                 }
 
             }
@@ -138,12 +138,10 @@ namespace jp.seldarix.telledex.Text2Speech
 
         public Dictionary<string,Voice> GetVoiceList()
         {
-            Dictionary<string, Voice> voices = new Dictionary<string, Voice>();
             Dictionary<string, Voice> voices_openjtalk = this.getOpenjtalkVoices();
             Dictionary<string, Voice> voices_sapi = this.getSapiVoices();
             
-            voices = voices.Concat(voices_openjtalk).Concat(voices_sapi).ToDictionary(x => x.Key,x=>x.Value);
-            return voices;
+            return voices_openjtalk.Concat(voices_sapi).ToDictionary(x => x.Key,x=>x.Value);
         }
 
         /// <summary>
@@ -515,7 +513,6 @@ namespace jp.seldarix.telledex.Text2Speech
         {
             try
             {
-                string curDir = Directory.GetCurrentDirectory();
                 string path_temp = Path.GetTempPath();
                 string path_tempDir = path_temp + @"\" + System.Windows.Forms.Application.ProductName;
                 if (path_soundFile.Equals(string.Empty)) { 
@@ -635,15 +632,15 @@ namespace jp.seldarix.telledex.Text2Speech
             {
                 switch (e.Status)
                 {
-                    case 1: // 再生終了
+                    case (int)WMPLib.WMPPlayState.wmppsStopped: // 再生終了
                             //一時的に作った再生用のファイルを削除する
                             this.DeleteFileAsync(this.tp.SoundFile);
                             this.Text2SpeechStatus(new Text2SpeechStatusEventArgs(STATUS_PLAY_END));
                         break;
-                    case 2: // 一時停止
+                    case (int)WMPLib.WMPPlayState.wmppsPaused: // 一時停止
                             this.Text2SpeechStatus(new Text2SpeechStatusEventArgs(STATUS_TTS_PAUSE));
                         break;
-                    case 3: // 再生中
+                    case (int)WMPLib.WMPPlayState.wmppsPlaying: // 再生中
                             this.Text2SpeechStatus(new Text2SpeechStatusEventArgs(STATUS_PLAYING));
                         break;
 
